@@ -7,7 +7,6 @@ using OpenTokSDK;
 using System.Configuration;
 using System.IO;
 using System.Web.Configuration;
-using Functions_Class;
 using DBModel;
 using System.Collections.Generic;
 using System.Globalization;
