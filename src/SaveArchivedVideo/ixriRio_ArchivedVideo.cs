@@ -101,9 +101,8 @@ namespace SaveArchivedVideo
                 // found.
                 bool isProcessON = function.checkSrvMaintenanceAndProcess();
 
-                // First() throws when the table is empty, so the null check below never catches an
-                // empty table; the catch block handles that case instead.
-                ArchivedVideo_Config config = data.MArchivedVideo_Config.First();
+                // Null when the table is empty, which the check below handles.
+                ArchivedVideo_Config config = data.MArchivedVideo_Config.FirstOrDefault();
                 if (config == null || config.srv_MsTimeDelay == 0)
                 {
                     // Without config the interval becomes the tick count in ms, for example 5 ms
@@ -214,8 +213,8 @@ namespace SaveArchivedVideo
                             name = item.Name.ToString();
 
 
-                            // The result is discarded, so name keeps its spaces.
-                            name.Replace(" ", string.Empty);
+                            // Spaces are dropped from the file name and the Url.
+                            name = name.Replace(" ", string.Empty);
 
                             archivedVideo.PartnerId = item.PartnerId.ToString();
 
