@@ -64,7 +64,6 @@ namespace SqlServer
                 yield break;
             s = Regex.Replace(s, @"\(max\)", "", I);
             s = Regex.Replace(s, @"^INSERT\s+(?!INTO\b)", "INSERT INTO ", I);
-            s = Regex.Replace(s, @"scope_identity\(\)", "last_insert_rowid()", I);
             s = Regex.Replace(s, @"@@ROWCOUNT", "changes()", I);
             s = Regex.Replace(s, @"FROM\s+@generated_keys\s+AS\s+g\s+JOIN\s+(\S+)\s+AS\s+t\s+ON\s+g\.\S+\s*=\s*t\.\S+\s+WHERE",
                 "FROM $1 AS t WHERE t.rowid = last_insert_rowid() AND", I);
