@@ -32,13 +32,9 @@ namespace OpenTokSDK
 
     public class OpenTok
     {
-        public int ApiKey { get; }
-        public string ApiSecret { get; }
-
+        /// <summary>The stand-in checks no credentials.</summary>
         public OpenTok(int apiKey, string apiSecret)
         {
-            ApiKey = apiKey;
-            ApiSecret = apiSecret;
         }
 
         /// <summary>The archives in the folder, newest first, from offset, at most count.</summary>

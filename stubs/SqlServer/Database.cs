@@ -6,7 +6,7 @@ using Microsoft.Data.Sqlite;
 
 namespace SqlServer
 {
-    enum SqlType { TinyInt, SmallInt, Int, BigInt, Bit, Decimal, Float, NVarChar, VarBinary }
+    enum SqlType { TinyInt, SmallInt, Int, BigInt, Bit, Decimal, NVarChar, VarBinary }
 
     class Column
     {
@@ -39,7 +39,6 @@ namespace SqlServer
             Run("PRAGMA journal_mode=WAL", new Dictionary<string, object>());
         }
 
-        public bool InTransaction => transaction != null;
         public void Begin() => transaction = connection.BeginTransaction();
         public void Commit() { transaction?.Commit(); transaction = null; }
         public void Rollback() { transaction?.Rollback(); transaction = null; }
@@ -140,7 +139,7 @@ namespace SqlServer
                     object sample = values.FirstOrDefault(v => !(v is DBNull));
                     if (sample is long)
                         return values.All(v => !(v is long l) || l == (int)l) ? SqlType.Int : SqlType.BigInt;
-                    return sample is double ? SqlType.Float : sample is byte[] ? SqlType.VarBinary : SqlType.NVarChar;
+                    return sample is byte[] ? SqlType.VarBinary : SqlType.NVarChar;
             }
             switch (declared.ToLowerInvariant())
             {
@@ -150,7 +149,6 @@ namespace SqlServer
                 case "smallint": return SqlType.SmallInt;
                 case "tinyint": return SqlType.TinyInt;
                 case "bit": return SqlType.Bit;
-                case "float": case "real": return SqlType.Float;
                 case "varbinary": case "binary": case "image": return SqlType.VarBinary;
                 default: return SqlType.NVarChar;
             }

@@ -230,15 +230,13 @@ namespace SqlServer
             byte type = r.Byte();
             switch (type)
             {
-                case 0x26: case 0x68: case 0x6D: // INTN, BITN, FLTN
+                case 0x26: case 0x68: // INTN, BITN
                     {
                         r.Byte();
                         int length = r.Byte();
                         if (length == 0)
                             return null;
                         byte[] b = r.Bytes(length);
-                        if (type == 0x6D)
-                            return length == 4 ? BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0);
                         return length == 1 ? b[0] : length == 2 ? BitConverter.ToInt16(b, 0) : length == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
                     }
                 case 0x6A: case 0x6C: // DECIMALN, NUMERICN
@@ -255,16 +253,14 @@ namespace SqlServer
                         var d = new decimal(BitConverter.ToInt32(magnitude, 0), BitConverter.ToInt32(magnitude, 4), BitConverter.ToInt32(magnitude, 8), !positive, scale);
                         return d == decimal.Truncate(d) ? (object)(long)d : (double)d;
                     }
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD: // N/VAR/CHAR, VAR/BINARY
+                case 0xE7: case 0xA5: // NVARCHAR, BIGVARBINARY
                     {
-                        bool binary = type == 0xA5 || type == 0xAD;
+                        bool binary = type == 0xA5;
                         int max = r.U16();
                         if (!binary)
                             r.Bytes(5);
                         byte[] b = max == 0xFFFF ? r.Plp() : r.U16Bytes();
-                        if (b == null || binary)
-                            return b;
-                        return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
+                        return b == null || binary ? (object)b : Encoding.Unicode.GetString(b);
                     }
                 default:
                     throw new NotSupportedException("parameter type 0x" + type.ToString("X2"));
@@ -287,7 +283,6 @@ namespace SqlServer
                     case SqlType.BigInt: w.Byte(0x26); w.Byte(8); break;
                     case SqlType.Bit: w.Byte(0x68); w.Byte(1); break;
                     case SqlType.Decimal: w.Byte(0x6A); w.Byte(9); w.Byte(18); w.Byte(0); break;
-                    case SqlType.Float: w.Byte(0x6D); w.Byte(8); break;
                     case SqlType.NVarChar: w.Byte(0xE7); w.U16(0xFFFF); w.Bytes(Collation); break;
                     case SqlType.VarBinary: w.Byte(0xA5); w.U16(0xFFFF); break;
                 }
@@ -319,7 +314,6 @@ namespace SqlServer
                 case SqlType.Int: w.Byte(4); w.Bytes(BitConverter.GetBytes(Convert.ToInt32(value, c))); break;
                 case SqlType.BigInt: w.Byte(8); w.Bytes(BitConverter.GetBytes(Convert.ToInt64(value, c))); break;
                 case SqlType.Bit: w.Byte(1); w.Byte((byte)(Convert.ToDecimal(value, c) != 0 ? 1 : 0)); break;
-                case SqlType.Float: w.Byte(8); w.Bytes(BitConverter.GetBytes(Convert.ToDouble(value, c))); break;
                 case SqlType.Decimal:
                     decimal d = decimal.Round(Convert.ToDecimal(value, c));
                     w.Byte(9);
