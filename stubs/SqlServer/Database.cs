@@ -36,6 +36,8 @@ namespace SqlServer
         {
             connection = new SqliteConnection("Data Source=" + path);
             connection.Open();
+            // SQL Server's default collation: case-insensitive, trailing spaces ignored.
+            connection.CreateCollation("SQL", (a, b) => string.Compare(a.TrimEnd(), b.TrimEnd(), StringComparison.OrdinalIgnoreCase));
             Run("PRAGMA journal_mode=WAL", new Dictionary<string, object>());
         }
 
@@ -62,6 +64,8 @@ namespace SqlServer
             if (Regex.IsMatch(s, @"^DECLARE\s+@generated_keys\b", I))
                 yield break;
             s = Regex.Replace(s, @"\(max\)", "", I);
+            if (Regex.IsMatch(s, @"^CREATE\s+TABLE\b", I))
+                s = Regex.Replace(s, @"\bn?(var)?char\b(\(\d+\))?", "$0 COLLATE SQL", I);
             s = Regex.Replace(s, @"^INSERT\s+(?!INTO\b)", "INSERT INTO ", I);
             s = Regex.Replace(s, @"@@ROWCOUNT", "changes()", I);
             s = Regex.Replace(s, @"FROM\s+@generated_keys\s+AS\s+g\s+JOIN\s+(\S+)\s+AS\s+t\s+ON\s+g\.\S+\s*=\s*t\.\S+\s+WHERE",
