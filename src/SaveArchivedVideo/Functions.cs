@@ -31,6 +31,7 @@ namespace SaveArchivedVideo
         #region "Generic Functions"
         public bool InsertLogs(string Function, string Text)
         {
+            SqlConnection conn = null;
             try
             {
                 // The stored date has only two-digit year and second precision, e.g. 2024-03-05
@@ -39,7 +40,6 @@ namespace SaveArchivedVideo
                 string Date = DateLog.ToString("yyMMddHHmmss");
 
                 string SourceServerApp = srvName;
-                SqlConnection conn;
 
                 conn = new SqlConnection(Logsconnection);
 
@@ -76,6 +76,13 @@ namespace SaveArchivedVideo
                 oFunctions.InsertErrorLogs("Error Log", ex);
                 return false;
             }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
+            }
         }
         /// <summary>
         /// Writes only the exception message, not the stack trace; returns false instead of
@@ -83,13 +90,13 @@ namespace SaveArchivedVideo
         /// </summary>
         public bool InsertErrorLogs(string FunctionName, Exception exception)
         {
+            SqlConnection conn = null;
             try
             {
                 DateTime DateLog = DateTime.Now;
                 string Date = DateLog.ToString("yyMMddHHmmss");
 
                 string SourceServerApp = srvName;
-                SqlConnection conn;
 
                 conn = new SqlConnection(Logsconnection);
 
@@ -119,6 +126,13 @@ namespace SaveArchivedVideo
             catch (Exception e)
             {
                 return false;
+            }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
             }
         }
         #endregion
@@ -155,18 +169,17 @@ namespace SaveArchivedVideo
                     {
                         if (sRV.srv_name.Trim().ToLower().Equals(srvName.Trim().ToLower()))
                         {
-                            // Reads the status loaded before any switch in this pass; a takeover
-                            // below sets the result directly instead.
-                            isServiceOn = doContinueProcess(sRV.srv_status);
+                            // Reads the status loaded before any switch in this pass, so a takeover
+                            // from a copy listed earlier keeps its result.
+                            isServiceOn = isServiceOn || doContinueProcess(sRV.srv_status);
                         }
                         if (oArchivedVideo_Config.srv_autoSwitch)
                         {
                             //Send Notification if service has not been running for x minutes - AutoSwitch On
                             if (sRV.srv_dateProcessed.AddMinutes(oArchivedVideo_Config.srv_minutesToNotifyMaintenance) <= DateTime.Now && sRV.srv_status.Trim().ToUpper().Equals("ON"))
                             {
-                                Predicate<WindowsServiceDescription> matchSrvName = (s) => s.srv_name == srvName;
-                                // Exact, case-sensitive match, unlike the trimmed lower-case match
-                                // used for the status check above.
+                                Predicate<WindowsServiceDescription> matchSrvName = (s) => s.srv_name.Trim().ToLower().Equals(srvName.Trim().ToLower());
+                                // The same trimmed lower-case match as the status check above.
                                 WindowsServiceDescription currentService = lstServicesDetails.Find(matchSrvName);
                                 string upStatus = "";
                                 if (currentService != null)
@@ -514,10 +527,10 @@ namespace SaveArchivedVideo
                     while (reader.Read())
                     {
                         serviceDetails = new WindowsServiceDescription();
-                        // A missing value arrives as DBNull, not null, so these null checks never
-                        // fire; only srv_TreatedBy handles DBNull, and the other columns depend on
-                        // ToString of DBNull being empty.
-                        serviceDetails.id = reader["id"] == null ? 0 : int.Parse(reader["id"].ToString());
+                        // A missing value arrives as DBNull, not null; id, srv_TreatedBy and priority
+                        // handle DBNull, and the other columns depend on ToString of DBNull being
+                        // empty.
+                        serviceDetails.id = reader["id"] == DBNull.Value ? 0 : int.Parse(reader["id"].ToString());
                         serviceDetails.srv_dateCreated = reader["srv_dateCreated"] == null ? DateTime.MinValue : reader["srv_dateCreated"].ToString().Equals("") ? DateTime.MinValue : DateTime.ParseExact(reader["srv_dateCreated"].ToString(), "yyyyMMddHHmmssfff", null);
                         // Dates are stored as "yyyyMMddHHmmssfff" text, e.g. "20240305140709123";
                         // an empty value becomes DateTime.MinValue, which always counts as idle.
@@ -525,7 +538,7 @@ namespace SaveArchivedVideo
                         serviceDetails.srv_name = reader["srv_name"] == null ? "" : reader["srv_name"].ToString();
                         serviceDetails.srv_status = reader["srv_status"] == null ? "" : reader["srv_status"].ToString();
                         serviceDetails.srv_TreatedBy = reader["srv_TreatedBy"] == DBNull.Value ? 0 : int.Parse(reader["srv_TreatedBy"].ToString());
-                        serviceDetails.priority = reader["priority"] == null ? 0 : int.Parse(reader["priority"].ToString());
+                        serviceDetails.priority = reader["priority"] == DBNull.Value ? 0 : int.Parse(reader["priority"].ToString());
                         allservicesDetails.Add(serviceDetails);
                     }
                 }

@@ -17,6 +17,8 @@ namespace SaveArchivedVideo
         #region Declarations
 
         private System.Timers.Timer timer;
+        // Set by OnStop so a tick still running then does not turn the timer back on.
+        private bool stopped;
         private Functions function = new Functions();
         /// <summary>
         /// Built once from app settings; a missing or non-numeric key throws while the service is
@@ -51,8 +53,7 @@ namespace SaveArchivedVideo
             {
                 Functions FN = new Functions();
 
-                // Only the inner exception is logged, which may be null.
-                FN.InsertErrorLogs("Error Log Archived Services", E.InnerException);
+                FN.InsertErrorLogs("Error Log Archived Services", E);
             }
         }
         protected override void OnStart(string[] args)
@@ -61,6 +62,7 @@ namespace SaveArchivedVideo
             try
             {
 
+                stopped = false;
                 timer.Enabled = true;
                 function.InsertLogs("ArchivedVideo", "Archived Video Service Started");
             }
@@ -75,6 +77,7 @@ namespace SaveArchivedVideo
         {
             try
             {
+                stopped = true;
                 timer.Enabled = false;
                 function.InsertLogs("ArchivedVideo", "Archived Video Service Stoped");
             }
@@ -86,7 +89,7 @@ namespace SaveArchivedVideo
         }
         /// <summary>
         /// The timer is turned off while a tick runs so ticks never overlap, and every path turns
-        /// it back on.
+        /// it back on unless the service has been stopped meanwhile.
         /// </summary>
         public void WorkProcess(object sender, EventArgs e)
         {
@@ -109,7 +112,7 @@ namespace SaveArchivedVideo
                     // on tick 5, so the tick retries almost at once.
                     timer.Interval = timerTick;                                                               // Increment to get time and attemps until get Conf
                     function.InsertLogs("ERROR", "Couldnt get ArchivedVideo configuration-Didnt Run The Service " + " NEXT TICK = " + (timerTick + 1) + " IN " + (timer.Interval) + " ms");
-                    timer.Enabled = true;
+                    timer.Enabled = !stopped;
                 }
                 else
                 {
@@ -137,11 +140,11 @@ namespace SaveArchivedVideo
                 }
 
                 function.InsertLogs("PROCESS", "OUT isProcessON = " + isProcessON + " NEXT TICK = " + (timerTick + 1) + " IN " + (timer.Interval) + " ms");
-                timer.Enabled = true;
+                timer.Enabled = !stopped;
             }
             catch (Exception E)
             {
-                timer.Enabled = true;
+                timer.Enabled = !stopped;
                 function.InsertErrorLogs("Error Log ArchivedVideo Process", E);
             }
         }
@@ -206,9 +209,8 @@ namespace SaveArchivedVideo
 
 
                                 var userMaster = data.MUserMaster.Where(o => o.UserID == VideoChat.UserID).FirstOrDefault();
-                                // Throws when no user_master row matches, and the error is caught
-                                // by the outer loop, which ends the whole batch.
-                                var name1 = userMaster.Fname + " " + userMaster.Lname + " " + VideoChat.VideoChatFlag;
+                                // Without a user_master row the name keeps only the chat flag.
+                                var name1 = userMaster?.Fname + " " + userMaster?.Lname + " " + VideoChat.VideoChatFlag;
                             archivedVideo.Name = name1;
                             name = item.Name.ToString();
 
@@ -253,7 +255,7 @@ namespace SaveArchivedVideo
 
                             archivedVideo.Url = config.ArchivedVideoPath + name + dt.ToString("yyyyMMdd HHmmss").ToString() + ".mp4"; ;
 
-                            webClient.DownloadFile(new Uri(item.Url.ToString()), filePath);
+                            using (webClient) webClient.DownloadFile(new Uri(item.Url.ToString()), filePath);
 
 
                             function.InsertLogs("ArchivedVideo", "Video Saved " + archivedVideo.Url);
@@ -309,7 +311,7 @@ namespace SaveArchivedVideo
             {
                 Functions FN = new Functions();
 
-                FN.InsertErrorLogs("Error Log Save Archived Video", E.InnerException);
+                FN.InsertErrorLogs("Error Log Save Archived Video", E);
             }
 
         }

@@ -15,12 +15,21 @@ namespace SaveArchivedVideo.Tests
         public void AutoSwitchTakesOverFromAnIdleCopyOnlyWhenNoHigherPriorityCopyRuns()
         {
             Fixture.Config(autoSwitch: true, minutes: 5);
-            Fixture.Server(Fixture.SrvName, "OFF", DateTime.Now, 1);
             Fixture.Server("Idle", "ON", DateTime.Now.AddMinutes(-10), 2);
+            Fixture.Server(Fixture.SrvName, "OFF", DateTime.Now, 1);
             Assert.True(new Functions().checkSrvMaintenanceAndProcess());
             Assert.Equal("ON", Fixture.Status(Fixture.SrvName));
             Assert.Equal("OFF", Fixture.Status("Idle"));
             Assert.Single(Fixture.Rows("select id from Modules_Notifications where subject = @p0", "Service " + Fixture.SrvName + " Maintenance"));
+
+            // This copy's row named in other case and padded, as a fixed-width column holds it.
+            Fixture.Reset();
+            Fixture.Config(autoSwitch: true, minutes: 5);
+            Fixture.Server(Fixture.SrvName.ToUpper() + "  ", "OFF", DateTime.Now, 1);
+            Fixture.Server("Idle", "ON", DateTime.Now.AddMinutes(-10), 2);
+            Assert.True(new Functions().checkSrvMaintenanceAndProcess());
+            Assert.Equal("ON", Fixture.Status(Fixture.SrvName));
+            Assert.Equal("OFF", Fixture.Status("Idle"));
 
             Fixture.Reset();
             Fixture.Config(autoSwitch: true, minutes: 5);

@@ -59,8 +59,10 @@ namespace SaveArchivedVideo.Tests
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Fixture.Config(file: folder, path: "http://videos.test/");
             Fixture.Exec("insert into user_master (UserID, Fname, Lname) values (7, 'Ann', 'Lee')");
+            Fixture.Chat(8, "S0", "F0", DateTime.Now); // user 8 has no user_master row
             Fixture.Chat(7, "S1", "F1", DateTime.Now);
             Fixture.Chat(7, "S2", "F2", DateTime.Now);
+            Fixture.Archive("a0", "S0", "Chat Zero", "available", 1765000000000, true);
             Fixture.Archive("a1", "S1", "Chat One", "available", 1765000000000, true);
             Fixture.Archive("a2", "S2", "Chat Two", "available", 1765000100000, true);
 
@@ -68,11 +70,12 @@ namespace SaveArchivedVideo.Tests
                 service.Save();
 
             var rows = Fixture.Rows("select ArchiveId, Name, Url from User_ArchivedVideo order by ArchiveId");
-            Assert.Equal(2, rows.Count);
+            Assert.Equal(3, rows.Count);
+            Assert.Equal(new object[] { "a0", "  F0", "http://videos.test/ChatZero20251206 054640.mp4" }, rows[0]);
             string[] files = { "ChatOne20251206 054640.mp4", "ChatTwo20251206 054820.mp4" };
             for (int i = 0; i < 2; i++)
             {
-                Assert.Equal(new object[] { "a" + (i + 1), "Ann Lee F" + (i + 1), "http://videos.test/" + files[i] }, rows[i]);
+                Assert.Equal(new object[] { "a" + (i + 1), "Ann Lee F" + (i + 1), "http://videos.test/" + files[i] }, rows[i + 1]);
                 Assert.Equal("recording a" + (i + 1), File.ReadAllText(Path.Combine(folder, files[i])));
             }
             Assert.Empty(Fixture.Rows("select ID from User_Video_Chat where isDownloaded = 0"));
