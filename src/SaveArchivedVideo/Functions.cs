@@ -45,7 +45,7 @@ namespace SaveArchivedVideo
 
                 string CMDString = "Insert into Modules_Logs(ApplicationName,FunctionName,Description,Date) Values(@ApplicationName,@FunctionName,@Description,@DateLog)";
 
-                SqlCommand cmdCount = new SqlCommand(CMDString, conn);
+                SqlCommand command = new SqlCommand(CMDString, conn);
 
                 if (conn.State == System.Data.ConnectionState.Open)
                 {
@@ -54,14 +54,14 @@ namespace SaveArchivedVideo
 
                 conn.Open();
 
-                cmdCount.CommandText = CMDString;
-                cmdCount.Parameters.Clear();
-                cmdCount.Parameters.AddWithValue("@ApplicationName", SourceServerApp);
-                cmdCount.Parameters.AddWithValue("@FunctionName", Function);
-                cmdCount.Parameters.AddWithValue("@Description", Text);
-                cmdCount.Parameters.AddWithValue("@DateLog", Date);
+                command.CommandText = CMDString;
+                command.Parameters.Clear();
+                command.Parameters.AddWithValue("@ApplicationName", SourceServerApp);
+                command.Parameters.AddWithValue("@FunctionName", Function);
+                command.Parameters.AddWithValue("@Description", Text);
+                command.Parameters.AddWithValue("@DateLog", Date);
 
-                cmdCount.ExecuteNonQuery();
+                command.ExecuteNonQuery();
                 conn.Close();
 
                 return true;
@@ -69,11 +69,10 @@ namespace SaveArchivedVideo
             }
             catch (Exception ex)
             {
-                // A failing log write is reported through a second instance's error logger; since
-                // both write to the same table, a dead log database yields only a false return,
+                // A failing log write is reported through the error logger; since both write to
+                // the same table, a dead log database yields only a false return,
                 // never an exception.
-                Functions oFunctions = new Functions();
-                oFunctions.InsertErrorLogs("Error Log", ex);
+                InsertErrorLogs("Error Log", ex);
                 return false;
             }
             finally
@@ -102,7 +101,7 @@ namespace SaveArchivedVideo
 
                 string CMDString = "Insert into Modules_Logs(ApplicationName,FunctionName,Description,Date) Values(@ApplicationName,@FunctionName,@Description,@DateLog)";
 
-                SqlCommand cmdCount = new SqlCommand(CMDString, conn);
+                SqlCommand command = new SqlCommand(CMDString, conn);
 
                 if (conn.State == System.Data.ConnectionState.Open)
                 {
@@ -111,14 +110,14 @@ namespace SaveArchivedVideo
 
                 conn.Open();
 
-                cmdCount.CommandText = CMDString;
-                cmdCount.Parameters.Clear();
-                cmdCount.Parameters.AddWithValue("@ApplicationName", SourceServerApp);
-                cmdCount.Parameters.AddWithValue("@FunctionName", FunctionName);
-                cmdCount.Parameters.AddWithValue("@Description", exception.Message);
-                cmdCount.Parameters.AddWithValue("@DateLog", Date);
+                command.CommandText = CMDString;
+                command.Parameters.Clear();
+                command.Parameters.AddWithValue("@ApplicationName", SourceServerApp);
+                command.Parameters.AddWithValue("@FunctionName", FunctionName);
+                command.Parameters.AddWithValue("@Description", exception.Message);
+                command.Parameters.AddWithValue("@DateLog", Date);
 
-                cmdCount.ExecuteNonQuery();
+                command.ExecuteNonQuery();
                 conn.Close();
 
                 return true;
@@ -335,10 +334,6 @@ namespace SaveArchivedVideo
                 InsertLogs("ERROR", "Is Service On = " + isServiceOn + " - Exception message : " + ex.Message);
                 return isServiceOn;
             }
-            finally
-            {
-
-            }
         }
         /// <summary>
         /// Inserts a back-office popup notification and returns "True" when an id came back,
@@ -347,28 +342,28 @@ namespace SaveArchivedVideo
         public string pushBOModuleNotification(Modules_Notifications notification)
         {
             SqlCommand command = null;
-            SqlConnection connnection = null;
+            SqlConnection connection = null;
             try
             {
                 InsertLogs("pushBOModuleNotification", "START notification : " + serializeToJSON(notification));
-                connnection = new SqlConnection(Logsconnection);
+                connection = new SqlConnection(Logsconnection);
                 command = new SqlCommand();
                 string commandString = "insert into Modules_Notifications (module_name, subject,body,priority,date,isNotificationPopUp,isRead) " +
                                             " output inserted.id values (@module_name, @subject,@body,@priority,@date,@isNotificationPopUp,@isRead) ";
-                command.Connection = connnection;
+                command.Connection = connection;
 
-                if (connnection.State == System.Data.ConnectionState.Open)
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
-                    connnection.Close();
+                    connection.Close();
                 }
                 if (LogTrace.ToUpper() == "TRUE")
                 {
                     InsertLogs("pushBOModuleNotification", "DBConnection Opened");
-                    connnection.Open();
+                    connection.Open();
                 }
                 else
                 {
-                    connnection.Open();
+                    connection.Open();
                 }
 
                 command.CommandText = commandString;
@@ -384,16 +379,16 @@ namespace SaveArchivedVideo
 
                 // OUTPUT inserted.id returns the new row's id; the cast to int requires the id
                 // column to be int.
-                int effect = (int)command.ExecuteScalar();
-                connnection.Close();
+                int generatedId = (int)command.ExecuteScalar();
+                connection.Close();
                 // Success means the generated id is at least 1, so an id of 0 or less counts as
                 // failure.
-                string pushSuccess = (effect >= 1).ToString();
+                string pushSuccess = (generatedId >= 1).ToString();
                 if (LogTrace.ToUpper() == "TRUE")
                 {
                     InsertLogs("pushBOModuleNotification", "DBConnection Closed");
                 }
-                InsertLogs("pushBOModuleNotification", "END Notification Added :  "+ pushSuccess+", GeneratedID : "+effect);
+                InsertLogs("pushBOModuleNotification", "END Notification Added :  "+ pushSuccess+", GeneratedID : "+generatedId);
                 return pushSuccess;
             }
             catch (Exception ex)
@@ -404,9 +399,9 @@ namespace SaveArchivedVideo
             finally
             {
                 // The connection is created first thing in the try, so it is not null here.
-                if (connnection.State == System.Data.ConnectionState.Open)
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
-                    connnection.Close();
+                    connection.Close();
                 }
             }
         }
@@ -417,25 +412,25 @@ namespace SaveArchivedVideo
         private string updateService(string field, string value, string downSrvName = "")
         {
             SqlCommand command = null;
-            SqlConnection connnection = null;
+            SqlConnection connection = null;
             try
             {
                 InsertLogs("updateService", "START Parameters : field = " + field + ", value = " + value + ", srvName = "+srvName);
-                connnection = new SqlConnection(conString);
+                connection = new SqlConnection(conString);
                 command = new SqlCommand();
-                command.Connection = connnection;
-                if (connnection.State == System.Data.ConnectionState.Open)
+                command.Connection = connection;
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
-                    connnection.Close();
+                    connection.Close();
                 }
                 if (LogTrace.ToUpper() == "TRUE")
                 {
                     InsertLogs("updateService", "DBConnection Opened");
-                    connnection.Open();
+                    connection.Open();
                 }
                 else
                 {
-                    connnection.Open();
+                    connection.Open();
                 }
                 if (downSrvName.Equals(""))
                 {
@@ -461,10 +456,10 @@ namespace SaveArchivedVideo
                     command.Parameters.AddWithValue("@downSrvName", downSrvName);
                 }
 
-                int effect = command.ExecuteNonQuery();
-                connnection.Close();
+                int rowsAffected = command.ExecuteNonQuery();
+                connection.Close();
                 // Returned as the text "True" or "False", which callers compare lower-cased.
-                string success = (effect >= 1).ToString();
+                string success = (rowsAffected >= 1).ToString();
                 if (LogTrace.ToUpper() == "TRUE")
                 {
                     InsertLogs("updateService", "DBConnection Closed");
@@ -479,9 +474,9 @@ namespace SaveArchivedVideo
             }
             finally
             {
-                if (connnection.State == System.Data.ConnectionState.Open)
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
-                    connnection.Close();
+                    connection.Close();
                 }
             }
 
@@ -495,28 +490,28 @@ namespace SaveArchivedVideo
             List<WindowsServiceDescription> allservicesDetails = null;
             WindowsServiceDescription serviceDetails = null;
             SqlCommand command = null;
-            SqlConnection connnection = null;
+            SqlConnection connection = null;
             SqlDataReader reader = null;
             try
             {
                 InsertLogs("getArchivedVideoServicesDetails" , "START No Parameters are available");
-                connnection = new SqlConnection(conString);
+                connection = new SqlConnection(conString);
                 command = new SqlCommand();
                 allservicesDetails = new List<WindowsServiceDescription>();
                 string commandString = "select * from ArchivedVideo_SrvDetails ";
-                command.Connection = connnection;
-                if (connnection.State == System.Data.ConnectionState.Open)
+                command.Connection = connection;
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
-                    connnection.Close();
+                    connection.Close();
                 }
                 if (LogTrace.ToUpper() == "TRUE")
                 {
                     InsertLogs("getArchivedVideoServicesDetails", "DBConnection Opened");
-                    connnection.Open();
+                    connection.Open();
                 }
                 else
                 {
-                    connnection.Open();
+                    connection.Open();
                 }
                 command.CommandText = commandString;
                 // The reader stays open until the connection closes; it is never disposed
@@ -542,7 +537,7 @@ namespace SaveArchivedVideo
                         allservicesDetails.Add(serviceDetails);
                     }
                 }
-                connnection.Close();
+                connection.Close();
                 if (LogTrace.ToUpper() == "TRUE")
                 {
                     InsertLogs("getArchivedVideoServicesDetails", "DBConnection Closed");
@@ -557,9 +552,9 @@ namespace SaveArchivedVideo
             }
             finally
             {
-                if (connnection.State == System.Data.ConnectionState.Open)
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
-                    connnection.Close();
+                    connection.Close();
                 }
             }
         }
