@@ -29,7 +29,7 @@ namespace SaveArchivedVideo
         /// One page large enough that every archive comes back in a single call.
         /// </summary>
         public const int archivesPerPage = 100000;
-        private int Timers = Convert.ToInt32(WebConfigurationManager.AppSettings["Timer"]);
+        private int timerInterval = Convert.ToInt32(WebConfigurationManager.AppSettings["Timer"]);
 
         private string LogTrace = ConfigurationManager.AppSettings["LogTrace"];
         /// <summary>
@@ -46,14 +46,12 @@ namespace SaveArchivedVideo
             {
                 // The interval comes from the Timer setting, and each tick then resets it from
                 // configuration.
-                timer = new System.Timers.Timer(Timers);
+                timer = new System.Timers.Timer(timerInterval);
                 this.timer.Elapsed += new ElapsedEventHandler(WorkProcess);
             }
             catch (Exception E)
             {
-                Functions FN = new Functions();
-
-                FN.InsertErrorLogs("Error Log Archived Services", E);
+                function.InsertErrorLogs("Error Log Archived Services", E);
             }
         }
         protected override void OnStart(string[] args)
@@ -166,7 +164,6 @@ namespace SaveArchivedVideo
                 ArchiveList opentokarchive = opentok.ListArchives(0, archivesPerPage);
                 function.InsertLogs("ArchivedVideo", "OtpenTok return " + opentokarchive.Count + " Archived Videos");
 
-                var archive = opentokarchive;
                 // The archive list is fetched once and matched in memory against every pending
                 // chat.
                 List<User_Video_Chat> allVideoChat = data.MUser_Video_Chat.Where(o => o.isDownloaded == false && o.isExpired == false).ToList();
@@ -190,7 +187,7 @@ namespace SaveArchivedVideo
                         {
 
 
-                        var item = archive.Where(o => o.SessionId.ToString() == VideoChat.SessionID).FirstOrDefault();
+                        var item = opentokarchive.Where(o => o.SessionId.ToString() == VideoChat.SessionID).FirstOrDefault();
 
                         if ((item != null) && (item.Url != null))
                         {
@@ -210,8 +207,7 @@ namespace SaveArchivedVideo
 
                                 var userMaster = data.MUserMaster.Where(o => o.UserID == VideoChat.UserID).FirstOrDefault();
                                 // Without a user_master row the name keeps only the chat flag.
-                                var name1 = userMaster?.Fname + " " + userMaster?.Lname + " " + VideoChat.VideoChatFlag;
-                            archivedVideo.Name = name1;
+                            archivedVideo.Name = userMaster?.Fname + " " + userMaster?.Lname + " " + VideoChat.VideoChatFlag;
                             name = item.Name.ToString();
 
 
@@ -235,13 +231,11 @@ namespace SaveArchivedVideo
                             WebClient webClient = new WebClient();
                             // CreatedAt is in Unix milliseconds; for example 86400000 gives
                             // 1970-01-02 00:00:00 UTC.
-                            double unixDate = double.Parse(item.CreatedAt.ToString());
+                            double unixDate = item.CreatedAt;
                             TimeSpan time = TimeSpan.FromMilliseconds(unixDate);
                             DateTime dt = new DateTime(1970, 1, 1) + time;
                             // Path has the form folder\name + "yyyyMMdd HHmmss" + .mp4.
-                            fileName = fileName + @"\" + name + dt.ToString("yyyyMMdd HHmmss").ToString() + ".mp4";
-
-                            string filePath = fileName;
+                            fileName = fileName + @"\" + name + dt.ToString("yyyyMMdd HHmmss") + ".mp4";
 
                             function.InsertLogs("SaveArchivedVideo", "Name " + item.Name.ToString());
                             // These flags are set before the download, but they are persisted only
@@ -249,13 +243,13 @@ namespace SaveArchivedVideo
                             VideoChat.isDownloaded = true;
                             VideoChat.isArchiving = false;
 
-                            FileInfo file = new FileInfo(filePath);
+                            FileInfo file = new FileInfo(fileName);
                             file.Directory.Create();
 
 
-                            archivedVideo.Url = config.ArchivedVideoPath + name + dt.ToString("yyyyMMdd HHmmss").ToString() + ".mp4"; ;
+                            archivedVideo.Url = config.ArchivedVideoPath + name + dt.ToString("yyyyMMdd HHmmss") + ".mp4";
 
-                            using (webClient) webClient.DownloadFile(new Uri(item.Url.ToString()), filePath);
+                            using (webClient) webClient.DownloadFile(new Uri(item.Url), fileName);
 
 
                             function.InsertLogs("ArchivedVideo", "Video Saved " + archivedVideo.Url);
@@ -278,12 +272,11 @@ namespace SaveArchivedVideo
                             }
 
                             function.InsertLogs("ArchivedVideo", "Set isExpired= 1 for VideoID" + VideoChat.ID + " Videos.");
-                            var Time = DateTime.Now;
                             // DateCreated must be in yyMMddHHmmss form or ParseExact throws.
                             DateTime date = DateTime.ParseExact(VideoChat.DateCreated, "yyMMddHHmmss", CultureInfo.InvariantCulture);
                             // Only the calendar dates are compared, so the 72-hour test means more
                             // than three days have passed.
-                            TimeSpan difference = Time.Date - date.Date;
+                            TimeSpan difference = DateTime.Now.Date - date.Date;
                             if (difference.TotalHours > 72)
                             {
                                 VideoChat.isArchiving = false;
@@ -309,9 +302,7 @@ namespace SaveArchivedVideo
             }
             catch (Exception E)
             {
-                Functions FN = new Functions();
-
-                FN.InsertErrorLogs("Error Log Save Archived Video", E);
+                function.InsertErrorLogs("Error Log Save Archived Video", E);
             }
 
         }
