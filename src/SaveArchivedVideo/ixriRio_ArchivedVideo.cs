@@ -206,7 +206,7 @@ namespace SaveArchivedVideo
 
 
                                 var userMaster = data.MUserMaster.Where(o => o.UserID == VideoChat.UserID).FirstOrDefault();
-                                // Without a user_master row the name keeps only the chat flag.
+                            // Without a user_master row the name keeps only the chat flag.
                             archivedVideo.Name = userMaster?.Fname + " " + userMaster?.Lname + " " + VideoChat.VideoChatFlag;
                             name = item.Name.ToString();
 
